@@ -65,9 +65,10 @@ namespace jqGridSample.Tests
         }
 
         [Fact]
-        public void SidxThatNamesNoPropertyThrows()
+        public void SidxThatNamesNoPropertyKeepsTheListOrder()
         {
-            Assert.ThrowsAny<ArgumentException>(() => Items(1).GetQueryable("Nope", "asc", 1, 10));
+            Assert.Equal(new[] { 2, 3, 1 }, Items(2, 3, 1).GetQueryable("Nope", "desc", 1, 10).Select(x => x.Number));
+            Assert.Equal(new[] { 2, 3, 1 }, Items(2, 3, 1).GetQueryable(null, "asc", 1, 10).Select(x => x.Number));
         }
 
         [Theory]

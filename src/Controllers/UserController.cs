@@ -10,9 +10,9 @@ namespace jqGridSample.Controllers
     public class UserController : Controller
     {
         /// <summary>
-        /// page and rows are non-nullable, so a request missing either fails in model binding. sidx
-        /// must name a User property. The list is rebuilt per request, so every ID is a new Guid
-        /// each call.
+        /// page and rows are non-nullable, so a request missing either fails in model binding. An
+        /// sidx that names no User property leaves the users unsorted. The list is rebuilt per
+        /// request, so every ID is a new Guid each call.
         /// </summary>
         public ActionResult Index(string sidx, string sord, int page, int rows)
         {
@@ -76,9 +76,13 @@ namespace jqGridSample.Controllers
 
         private static IOrderedQueryable<T> ApplyOrder<T>(IQueryable<T> queriable, string property, bool isASC)
         {
-            // The lookup is case-sensitive. An unknown sidx gives null, and Expression.Property
-            // then throws.
-            PropertyInfo propertyinfo = typeof(T).GetProperty(property);
+            // The lookup is case-sensitive. An empty, missing or unknown sidx gives null, and the
+            // rows keep their order.
+            PropertyInfo propertyinfo = typeof(T).GetProperty(property ?? "");
+            if (propertyinfo == null)
+            {
+                return queriable.OrderBy(x => 0);
+            }
             System.Linq.Expressions.ParameterExpression xParam = System.Linq.Expressions.Expression.Parameter(typeof(T), "x");
             System.Linq.Expressions.Expression propExpression = System.Linq.Expressions.Expression.Property(xParam, propertyinfo);
             // The key type must be the property's own type, e.g. Guid for ID, so the generic
