@@ -120,16 +120,16 @@ namespace jqGridSample.Controllers
             // dividing by zero.
             if (rows != 0)
             {
-                decimal countPerPage = (decimal)queriable.Count() / (decimal)rows;
+                decimal pageCount = (decimal)queriable.Count() / (decimal)rows;
                 // Rounds the page count up: 27 records at 10 rows gives 2.7, so 3. At 20 records
                 // it stays 2.
-                countPerPage = countPerPage == (decimal)(int)countPerPage ? countPerPage : (decimal)((int)countPerPage + 1);
+                pageCount = pageCount == (decimal)(int)pageCount ? pageCount : (decimal)((int)pageCount + 1);
                 object[] jsonData = GetJsonData<T>(queryData, fields);
                 jsonResult.Data = new
                 {
                     page = page,
                     records = queriable.Count(),
-                    total = (int)countPerPage,
+                    total = (int)pageCount,
                     rows = jsonData
                 };
             }
