@@ -120,10 +120,10 @@ namespace jqGridSample.Controllers
             // dividing by zero.
             if (rows != 0)
             {
-                decimal pageCount = (decimal)queriable.Count() / (decimal)rows;
+                decimal pageCount = (decimal)queriable.Count() / rows;
                 // Rounds the page count up: 27 records at 10 rows gives 2.7, so 3. At 20 records
                 // it stays 2.
-                pageCount = pageCount == (decimal)(int)pageCount ? pageCount : (decimal)((int)pageCount + 1);
+                pageCount = pageCount == (int)pageCount ? pageCount : (int)pageCount + 1;
                 object[] jsonData = GetJsonData<T>(queryData, fields);
                 jsonResult.Data = new
                 {
