@@ -92,14 +92,13 @@ namespace jqGridSample.Controllers
             string methodName = isASC ? "OrderBy" : "OrderByDescending";
             // OrderBy has an overload with an IComparer. The two-parameter filter keeps only the
             // plain one, so Single finds exactly one match.
-            object resultExp = typeof(Queryable).GetMethods().Single(
+            return (IOrderedQueryable<T>)typeof(Queryable).GetMethods().Single(
                 method => method.Name == methodName
                         && method.IsGenericMethodDefinition
                         && method.GetGenericArguments().Length == 2
                         && method.GetParameters().Length == 2)
                 .MakeGenericMethod(typeof(T), propertyinfo.PropertyType)
                 .Invoke(null, new object[] { queriable, lambdaExp });
-            return (IOrderedQueryable<T>)resultExp;
         }
     }
 
