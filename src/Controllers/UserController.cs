@@ -104,12 +104,12 @@ namespace jqGridSample.Controllers
 
     public static class JqGridHelper
     {
-        public static System.Web.Mvc.JsonResult GetJson<T>(this IList<T> datas, string sidx, string sord, int page, int rows, JsonRequestBehavior behavior, params string[] fields)
+        public static JsonResult GetJson<T>(this IList<T> datas, string sidx, string sord, int page, int rows, JsonRequestBehavior behavior, params string[] fields)
         {
             return datas.AsQueryable<T>().GetJson<T>(sidx, sord, page, rows, behavior, fields);
         }
 
-        public static System.Web.Mvc.JsonResult GetJson<T>(this IQueryable<T> queriable, string sidx, string sord, int page, int rows, JsonRequestBehavior behavior, params string[] fields)
+        public static JsonResult GetJson<T>(this IQueryable<T> queriable, string sidx, string sord, int page, int rows, JsonRequestBehavior behavior, params string[] fields)
         {
             IQueryable<T> queryData = queriable.GetQueryable(sidx, sord, page, rows);
 
